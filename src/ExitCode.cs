@@ -1,0 +1,3 @@
+namespace ExcelReportGenerator;
+
+public enum ExitCode { Success = 0, NotEnoughArguments, FileDoesntExist, CouldNotOpenFile, CouldNotDeserializeData, CouldNotCreateReport }
