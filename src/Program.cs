@@ -48,8 +48,7 @@ namespace ExcelReportGenerator
                 ExcelExportData exportData = null;
                 try
                 {
-                    var binaryFormatter = new BinaryFormatter();
-                    exportData = binaryFormatter.Deserialize(exportDataFile) as ExcelExportData;
+                    exportData = new BinaryFormatter().Deserialize(exportDataFile) as ExcelExportData;
                 }
                 catch (Exception ex)
                 {
@@ -110,10 +109,9 @@ namespace ExcelReportGenerator
                 dsScheduleSettings = CreateDataSetIfPathIsNotNull (exportData.ScheduleSettingsPath);
             }
             LOG.InfoLog("Total memory after reading DataTables: {0} MBytes".format(StaticUtils.GetTotalMemoryMegabytes()));
-            ExcelExporter exporter = null;
             using (new ExecutionTimeMeasure("writeReportsToFile", LOG))
             {
-                exporter = new ExcelExporter(exportData.Title, exportData.BaseFilePath, exportData.RevisedFilePath, dsActCode, dsOverview, dsRelations, dsProjectDetails, dsScheduleSettings);
+                var exporter = new ExcelExporter(exportData.Title, exportData.BaseFilePath, exportData.RevisedFilePath, dsActCode, dsOverview, dsRelations, dsProjectDetails, dsScheduleSettings);
                 exporter.writeReportsToFile(reportTypeAsString2DT, fileMode, exportData.Options, exportData.ShouldConvertHours, exportData.PathToSaveReport);
             }            
             LOG.InfoLog("Excel report has been saved! Total memory: {0}".format(StaticUtils.GetTotalMemoryMegabytes()));
